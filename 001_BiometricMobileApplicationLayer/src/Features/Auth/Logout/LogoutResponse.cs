@@ -1,0 +1,3 @@
+namespace Biometric.Mobile.ApplicationLayer.Features.Auth.Logout;
+
+public record LogoutResponse();

@@ -1,0 +1,3 @@
+namespace Biometric.Mobile.ApplicationLayer.Features.Auth.Registration;
+
+public record HandleRegistrationLinkRequest(Uri Uri);
