@@ -8,6 +8,7 @@ using Biometric.Mobile.IntegrationClient.Common;
 using Biometric.Mobile.IntegrationClient.Helpers;
 using Biometric.Mobile.IntegrationClient.Internal;
 using Biometric.Mobile.IntegrationClient.Requests.ConfirmCode;
+using Biometric.Mobile.IntegrationClient.Requests.CreateCode;
 using Biometric.Mobile.IntegrationClient.Requests.CreateUser;
 using Biometric.Mobile.IntegrationClient.Requests.DeleteProfile;
 using Biometric.Mobile.IntegrationClient.Requests.Networks;
@@ -34,7 +35,7 @@ public class IntegrationApiClient : IIntegrationApiClient
         _accesTokenProvider = accesTokenProvider ?? throw new ArgumentNullException(nameof(accesTokenProvider));
         _client = new HttpClient()
         {
-            BaseAddress = new Uri("https://integration.service.example/api/0/"),
+            BaseAddress = new Uri(Environment.GetEnvironmentVariable("BIOMETRIC_INTEGRATION_URL") ?? "https://integration.service.example/api/0/"),
             Timeout = TimeSpan.FromSeconds(30)
         };
 
@@ -343,14 +344,14 @@ public class IntegrationApiClient : IIntegrationApiClient
 
     /// <summary>
     /// Matching is exact and case-sensitive. Any value other than the three listed falls back to
-    /// Withoutverification.
+    /// WithOutVerification.
     /// </summary>
     private UniqueDeviceMode FromString(string str) => str switch
     {
         "only_one" => UniqueDeviceMode.OnlyOne,
         "only_view" => UniqueDeviceMode.OnlyView,
-        "without_verification" => UniqueDeviceMode.Withoutverification,
-        _ => UniqueDeviceMode.Withoutverification
+        "without_verification" => UniqueDeviceMode.WithOutVerification,
+        _ => UniqueDeviceMode.WithOutVerification
     };
 
     private async Task AddDefaultHeaders(HttpRequestMessage message)

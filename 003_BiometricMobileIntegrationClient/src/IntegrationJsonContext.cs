@@ -6,6 +6,7 @@ namespace Biometric.Mobile.IntegrationClient
     using System.Text.Json.Serialization.Metadata;
     using Biometric.Mobile.Core.ValueObjects;
     using Biometric.Mobile.IntegrationClient.Common;
+using Biometric.Mobile.IntegrationClient.Requests.CreateCode;
     using Biometric.Mobile.IntegrationClient.Requests.ConfirmCode;
     using Biometric.Mobile.IntegrationClient.Requests.CreateUser;
     using Biometric.Mobile.IntegrationClient.Requests.DeleteProfile;

@@ -1,5 +1,4 @@
 using Biometric.Mobile.Core.Abstractions.Repository;
-using Biometric.Mobile.Core.Enums;
 using Biometric.Mobile.Core.Models;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;

@@ -1,0 +1,10 @@
+using CSharpFunctionalExtensions;
+
+namespace Biometric.Mobile.Core.Abstractions.Services;
+
+public interface IShellSwitcher
+{
+    Task SwitchByAuthStateAsync();
+
+    Task<Result> TryNavigateToRegistrationAsync();
+}

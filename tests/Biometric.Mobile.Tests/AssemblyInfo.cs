@@ -1,0 +1,2 @@
+// Tests share process-wide state (environment settings, MAUI statics), so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
