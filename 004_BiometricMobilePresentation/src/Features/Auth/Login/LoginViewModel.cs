@@ -64,7 +64,7 @@ public partial class LoginViewModel : ObservableObject
             return;
         }
 
-        var request = new LoginRequest(Login: Phone, Password: Password);
+        var request = new LoginRequest(Phone: Phone, Password: Password);
 
         var result = await _loginUseCase.ExecuteAsync(request);
 

@@ -1,7 +1,5 @@
 using Biometric.Mobile.Core.Models;
 using Biometric.Mobile.Presentation.Features.Main.ChangeWorkPoint;
-using CommunityToolkit.Maui.Animations;
-using CommunityToolkit.Maui.Extensions;
 
 namespace Biometric.Mobile.Presentation.Features.Main.ChangeWorkPoint
 {

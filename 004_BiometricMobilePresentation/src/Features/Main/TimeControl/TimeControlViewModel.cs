@@ -196,24 +196,26 @@ public partial class TimeControlViewModel : ObservableObject
 
         // The work point, role and employee are each overwritten only when present. A missing one
         // keeps its previous text.
-        if (loadAttendanceInfoResult.Value.CurrentWorkPoint != null)
+        if (!string.IsNullOrEmpty(loadAttendanceInfoResult.Value.TerminalGroupName))
         {
-            CurrentWorkPointName = $"Текущая точка: {loadAttendanceInfoResult.Value.CurrentWorkPoint.ShortName}";
+            CurrentWorkPointName = $"Текущая точка: {loadAttendanceInfoResult.Value.NetworkName} / {loadAttendanceInfoResult.Value.OrganizationName} / {loadAttendanceInfoResult.Value.TerminalGroupName}";
         }
 
-        if (loadAttendanceInfoResult.Value.CurrentRole != null)
+        if (loadAttendanceInfoResult.Value.CurrentRoleName != null)
         {
-            CurrentRoleName = loadAttendanceInfoResult.Value.CurrentRole.Name!;
+            CurrentRoleName = loadAttendanceInfoResult.Value.CurrentRoleName;
         }
 
-        if (loadAttendanceInfoResult.Value.CurrentEmployee != null)
+        if (loadAttendanceInfoResult.Value.EmployeeName != null)
         {
-            EmployeeName = $"{loadAttendanceInfoResult.Value.CurrentEmployee.LastName} {loadAttendanceInfoResult.Value.CurrentEmployee.FirstName} {loadAttendanceInfoResult.Value.CurrentEmployee.MiddleName}";
+            EmployeeName = loadAttendanceInfoResult.Value.EmployeeName;
         }
 
-        IsAttendanceOpened = loadAttendanceInfoResult.Value.IsAttendanceOpened;
-        OpenTime = loadAttendanceInfoResult.Value.OpenTime;
-        CloseTime = loadAttendanceInfoResult.Value.CloseTime;
+        // The shift is open while it has an open time and no close time.
+        IsAttendanceOpened = loadAttendanceInfoResult.Value.AttendanceOpenedAt != null && loadAttendanceInfoResult.Value.AttendanceClosedAt == null;
+        OpenTime = loadAttendanceInfoResult.Value.AttendanceOpenedAt;
+        CloseTime = loadAttendanceInfoResult.Value.AttendanceClosedAt;
+        IsWifiConnected = loadAttendanceInfoResult.Value.IsWifiConnected;
         // Raises the duration at once instead of waiting up to 200 ms for the timer.
         OnDurationTimerElapsed(null, null);
         // Stops the pull-to-refresh indicator.
