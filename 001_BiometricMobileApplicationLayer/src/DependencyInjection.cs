@@ -5,6 +5,7 @@ using Biometric.Mobile.ApplicationLayer.Common.Services;
 using Biometric.Mobile.ApplicationLayer.Features.Main.AttendanceUpload;
 using Biometric.Mobile.ApplicationLayer.Features.Main.ChangeWorkPoint;
 using Biometric.Mobile.ApplicationLayer.Features.Main.TerminalDiscover;
+using Biometric.Mobile.ApplicationLayer.Features.Main.TimeControl;
 using Biometric.Mobile.ApplicationLayer.Startup;
 using Biometric.Mobile.Core.Abstractions;
 using Biometric.Mobile.Core.Abstractions.Services;
@@ -33,6 +34,9 @@ public static class DependencyInjection
         services.TryDecorate(typeof(IUseCase<,>), typeof(ExceptionHandlingUseCaseDecorator<,>));
 
         services.AddTransient<IAccesTokenProvider, AccesTokenProvider>();
+        services.AddTransient<IAttendancePolicy, AttendancePolicy>();
+        // Not an IUseCase, so the scan above does not register it.
+        services.AddTransient<ChangeWorkPointUseCase>();
 
         services.AddTransient<IStartupService, UpdateWorkPointsStartup>();
         services.AddTransient<IStartupService, UpdateRolesStartup>();

@@ -10,14 +10,12 @@ namespace Biometric.Mobile.Tests.Infrastructure;
 
 public class AdoPersistenceTests : IDisposable
 {
-    private readonly string _path = Path.Combine(Path.GetTempPath(), $"biometric-{Guid.NewGuid()}.db");
+    private readonly string _path = TestData.MigratedDatabase();
     private readonly ServiceProvider _services;
 
     public AdoPersistenceTests()
     {
         _services = new ServiceCollection().AddLogging().AddAdoDatabase(_path).BuildServiceProvider();
-        foreach (var startup in _services.GetServices<IStartupService>())
-            startup.ExecuteAsync().GetAwaiter().GetResult();
     }
 
     public void Dispose()

@@ -1,0 +1,14 @@
+using Android.App;
+using Android.Runtime;
+
+namespace Biometric.Mobile.Presentation;
+
+[Application]
+public class MainApplication : MauiApplication
+{
+    public MainApplication(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
+    {
+    }
+
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}
