@@ -34,7 +34,6 @@ public static class MauiProgram
             GlobalExceptionLogger.Log("unhandled", (Exception)e.ExceptionObject, "AppDomain.UnhandledException");
         TaskScheduler.UnobservedTaskException += (_, e) =>
             GlobalExceptionLogger.Log("unobserved", e.Exception, "TaskScheduler.UnobservedTaskException");
-        AppDomain.CurrentDomain.FirstChanceException += (_, e) => GlobalExceptionLogger.LogFirstChance(e.Exception);
 
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();

@@ -42,19 +42,19 @@ public class StartTests
     }
 
     [Fact]
-    public void Exceptions_are_logged_to_the_app_data_folder()
+    public void Unobserved_task_exceptions_are_logged_to_the_app_data_folder()
     {
         using var session = App.Start(out var appData);
-        try
-        {
-            throw new InvalidOperationException("marker for the exception log");
-        }
-        catch (InvalidOperationException)
-        {
-        }
 
-        Assert.Contains("marker for the exception log", File.ReadAllText(Path.Combine(appData, "logs", "first_chance.log")));
+        FaultAndForget();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+
+        Assert.Contains("marker for the exception log", File.ReadAllText(Path.Combine(appData, "logs", "unobserved.log")));
     }
+
+    private static void FaultAndForget() =>
+        Task.Run(() => throw new InvalidOperationException("marker for the exception log")).ContinueWith(_ => { }).Wait();
 
     private static bool CanBindHeartbeatPort()
     {
