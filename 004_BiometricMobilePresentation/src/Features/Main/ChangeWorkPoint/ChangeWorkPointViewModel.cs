@@ -11,6 +11,7 @@ namespace Biometric.Mobile.Presentation.Features.Main.ChangeWorkPoint;
 
 public partial class ChangeWorkPointViewModel : ObservableObject {
     private readonly  IUseCase<LoadWorkpointDataRequest, LoadWorkpointDataResponse> _loadWorkPointDataUse;
+    private readonly ChangeWorkPointUseCase _changeWorkPointUseCase;
 
     [ObservableProperty] private List<WorkPoint> _workPoints = new List<WorkPoint>();
     [ObservableProperty] private WorkPoint _currentWorkPoint;
@@ -18,8 +19,9 @@ public partial class ChangeWorkPointViewModel : ObservableObject {
     [ObservableProperty] private bool _isErrorOccured;
     [ObservableProperty] private string _errorMessage = string.Empty;
 
-    public ChangeWorkPointViewModel(IUseCase<LoadWorkpointDataRequest, LoadWorkpointDataResponse> loadWorkPointDataUse) {
+    public ChangeWorkPointViewModel(IUseCase<LoadWorkpointDataRequest, LoadWorkpointDataResponse> loadWorkPointDataUse, ChangeWorkPointUseCase changeWorkPointUseCase) {
         _loadWorkPointDataUse = loadWorkPointDataUse;
+        _changeWorkPointUseCase = changeWorkPointUseCase;
     }
 
     [RelayCommand]
@@ -38,6 +40,22 @@ public partial class ChangeWorkPointViewModel : ObservableObject {
         // bindings. On failure both properties keep their earlier values.
         WorkPoints = result.Value.WorkPoints.ToList();
         CurrentWorkPoint = result.Value.Current;
+    }
+
+    /// <summary>
+    /// Hands the selected work point on; the one set on load is already the current one.
+    /// </summary>
+    partial void OnCurrentWorkPointChanged(WorkPoint value) => _ = ChangeWorkPointAsync(value);
+
+    private async Task ChangeWorkPointAsync(WorkPoint value) {
+        if (value is null)
+            return;
+
+        var result = await _changeWorkPointUseCase.ChangeCurrentWorkpointAsync(value.TerminalGroupId);
+        IsErrorOccured = result.IsFailure;
+
+        if (result.IsFailure)
+            ErrorMessage = result.Error;
     }
 
     [RelayCommand]
