@@ -1,56 +1,32 @@
-using Biometric.Mobile.ApplicationLayer;
 using Biometric.Mobile.ApplicationLayer.Abstractions;
 using Biometric.Mobile.ApplicationLayer.Features.Main.TerminalDiscover;
 using Biometric.Mobile.ApplicationLayer.Features.Main.TimeControl;
 using Biometric.Mobile.Core.Abstractions.Repository;
 using Biometric.Mobile.Core.Abstractions.Services;
 using Biometric.Mobile.Core.Models;
-using Biometric.Mobile.Infrastructure;
 using Biometric.Mobile.Tests.Helpers;
 using CSharpFunctionalExtensions;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Biometric.Mobile.Tests.Application;
 
-public class ProcessAttendanceTests : IDisposable
+public class ProcessAttendanceTests : DatabaseTest
 {
-    private readonly string _path = TestData.MigratedDatabase();
-    private readonly InMemoryPreferences _preferences = new();
-    private readonly Wifi _wifi = new();
-    private readonly ServiceProvider _services;
-    private readonly Guid _pmid = Guid.NewGuid();
+    private readonly Wifi _wifi;
 
-    public ProcessAttendanceTests()
+    public ProcessAttendanceTests() : base(services => services.AddSingleton<IWifiService, Wifi>())
     {
-        _services = new ServiceCollection().AddLogging().AddApplication().AddInfrastructure().AddAdoDatabase(_path)
-            .AddSingleton<IPreferencesStorage>(_preferences).AddSingleton<IWifiService>(_wifi)
-            .BuildServiceProvider();
-        _services.GetRequiredService<AutoTerminalGroupDiscover>().Initialize(default);
-        _preferences.Values["Pmid"] = _pmid.ToString();
-    }
-
-    public void Dispose()
-    {
-        _services.DisposeAsync().AsTask().GetAwaiter().GetResult();
-        SqliteConnection.ClearAllPools();
-        File.Delete(_path);
-    }
-
-    private async Task<WorkPoint> SelectAsync(WorkPoint workPoint)
-    {
-        await _services.GetRequiredService<IWorkPointRepository>().SaveAsync(workPoint);
-        await _services.GetRequiredService<IEmployeeDataRepository>().SaveRoleAsync(Role.Create(Guid.NewGuid(), "Main", true, workPoint.NetworkId).Value);
-        _preferences.Values["CurrentTerminalGroupId"] = workPoint.TerminalGroupId.ToString();
-        return workPoint;
+        _wifi = (Wifi)Get<IWifiService>();
+        Get<AutoTerminalGroupDiscover>().Initialize(default);
+        Preferences.Values["Pmid"] = Guid.NewGuid().ToString();
     }
 
     private Task<Result<ProcessAttendanceResponse>> ProcessAsync() =>
-        _services.GetRequiredService<IUseCase<ProcessAttendanceRequest, ProcessAttendanceResponse>>().ExecuteAsync(new ProcessAttendanceRequest());
+        Get<IUseCase<ProcessAttendanceRequest, ProcessAttendanceResponse>>().ExecuteAsync(new ProcessAttendanceRequest());
 
     private Task<Attendance?> LastAsync(WorkPoint workPoint) =>
-        _services.GetRequiredService<IAttendanceRepository>().GetLastAttendanceAsync(workPoint.TerminalGroupId);
+        Get<IAttendanceRepository>().GetLastAttendanceAsync(workPoint.TerminalGroupId);
 
     [Fact]
     public async Task Device_wifi_and_missing_terminal_refuse_before_anything_is_saved()
@@ -89,7 +65,7 @@ public class ProcessAttendanceTests : IDisposable
         var workPoint = await SelectAsync(TestData.WorkPoint(ssid: "Hall"));
         _wifi.State = new WifiStateInfo { IsConnected = true, Ssid = "Hall" };
         using var otherTerminal = new TerminalHost(Guid.NewGuid());
-        _services.GetRequiredService<IConnectionListener>().ConnectionInfoRecieved(
+        Get<IConnectionListener>().ConnectionInfoRecieved(
             new ConnectionInfo { TerminalGroupId = workPoint.TerminalGroupId, Address = "127.0.0.1", Port = otherTerminal.Port });
 
         Assert.StartsWith("Get ID отклонил операцию: Attendance belongs to another terminal group", (await ProcessAsync()).Error);

@@ -10,9 +10,9 @@ public static class TestData
     /// <summary>
     /// A fresh SQLite file in the temp folder with the app's migrations applied.
     /// </summary>
-    public static string MigratedDatabase()
+    public static string MigratedDatabase(string? path = null)
     {
-        var path = Path.Combine(Path.GetTempPath(), $"biometric-{Guid.NewGuid()}.db");
+        path ??= Path.Combine(Path.GetTempPath(), $"biometric-{Guid.NewGuid()}.db");
         using var services = new ServiceCollection().AddLogging().AddAdoDatabase(path).BuildServiceProvider();
         foreach (var startup in services.GetServices<IStartupService>())
             startup.ExecuteAsync().GetAwaiter().GetResult();

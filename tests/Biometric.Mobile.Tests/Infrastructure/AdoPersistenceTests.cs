@@ -1,36 +1,17 @@
 using Biometric.Mobile.Core.Abstractions.Repository;
-using Biometric.Mobile.Core.Abstractions.Services;
 using Biometric.Mobile.Core.Models;
-using Biometric.Mobile.Infrastructure;
 using Microsoft.Data.Sqlite;
-using Microsoft.Extensions.DependencyInjection;
+using Biometric.Mobile.Tests.Helpers;
 using Xunit;
 
 namespace Biometric.Mobile.Tests.Infrastructure;
 
-public class AdoPersistenceTests : IDisposable
+public class AdoPersistenceTests : DatabaseTest
 {
-    private readonly string _path = TestData.MigratedDatabase();
-    private readonly ServiceProvider _services;
-
-    public AdoPersistenceTests()
-    {
-        _services = new ServiceCollection().AddLogging().AddAdoDatabase(_path).BuildServiceProvider();
-    }
-
-    public void Dispose()
-    {
-        _services.Dispose();
-        SqliteConnection.ClearAllPools();
-        File.Delete(_path);
-    }
-
-    private T Get<T>() where T : notnull => _services.GetRequiredService<T>();
-
     [Fact]
-    public async Task Migrations_build_the_schema_once()
+    public void Migrations_build_the_schema_once()
     {
-        using var connection = new SqliteConnection($"Data Source={_path}");
+        using var connection = new SqliteConnection($"Data Source={DatabasePath}");
         connection.Open();
         var command = connection.CreateCommand();
         command.CommandText = "SELECT group_concat(Id) FROM MigrationsHistory";
@@ -39,8 +20,7 @@ public class AdoPersistenceTests : IDisposable
         Assert.Equal(2L, command.ExecuteScalar());
 
         // A second start finds nothing pending; the ALTER TABLE steps would fail if run again.
-        foreach (var startup in _services.GetServices<IStartupService>())
-            await startup.ExecuteAsync();
+        TestData.MigratedDatabase(DatabasePath);
     }
 
     [Fact]
