@@ -10,7 +10,8 @@ public static class IntegrationServerApp
     const int PageSize = 1;
 
     /// <summary>Builds (does not start) the stand-in. Args: --urls (default 127.0.0.1:5100, loopback 127.0.0.1 only),
-    /// --data &lt;path&gt; (default data.json next to the assembly). Verification codes and the start line go to output.</summary>
+    /// --data &lt;path&gt; (default data.json next to the assembly), --state &lt;path&gt; (users and tokens, read at start and
+    /// written after each change; without it they stay in memory). Verification codes and the start line go to output.</summary>
     public static WebApplication Build(string[] args, TextWriter output)
     {
         var builder = WebApplication.CreateBuilder(args);
@@ -27,6 +28,9 @@ public static class IntegrationServerApp
         var s = new State(data);
         if (s.RegistrationCodes.FirstOrDefault(c => !s.Networks.ContainsKey(c.NetworkUuid)) is { } bad)
             throw new InvalidDataException($"Registration code {bad.Code} names an unknown network {bad.NetworkUuid}.");
+        var statePath = builder.Configuration["state"];
+        if (statePath is not null && File.Exists(statePath)) s.Load(statePath);
+        void Save() { if (statePath is not null) s.Save(statePath); }
 
         var app = builder.Build();
         app.Lifetime.ApplicationStarted.Register(() => output.WriteLine(
@@ -74,6 +78,7 @@ public static class IntegrationServerApp
                 else if (user.Networks.Any(m => Same(m.NetworkUuid, rc.NetworkUuid)))
                     return Err(400, "Пользователь уже зарегистрирован в этой сети");
                 user.Networks.Add(new Membership(rc.NetworkUuid, Guid.NewGuid().ToString(), ++s.LastBiometricId, rc.EmployeeName));
+                Save();
                 return Results.Ok(new { message = "Пользователь создан" });
             }
         });
@@ -88,6 +93,7 @@ public static class IntegrationServerApp
                 var (access, refresh) = (NewToken(), NewToken());
                 s.Access[access] = user;
                 s.Refresh[refresh] = user;
+                Save();
                 return Results.Ok(new { access, refresh });
             }
         });
@@ -101,6 +107,7 @@ public static class IntegrationServerApp
                     return Err(401, "Недействительный refresh-токен");
                 var access = NewToken();
                 s.Access[access] = user;
+                Save();
                 return Results.Ok(new { access });
             }
         });
@@ -143,6 +150,7 @@ public static class IntegrationServerApp
         Bearer("POST", "/delete_account/", (u, _) =>
         {
             s.Users.Remove(u.Phone);
+            Save();
             return Results.Ok(new { message = "Аккаунт удалён" });
         });
 
@@ -150,6 +158,7 @@ public static class IntegrationServerApp
         {
             if (Member(u, r) is not { } m) return Err(400, "Вы не состоите в этой сети");
             u.Networks.Remove(m);
+            Save();
             return Results.Ok(new { message = "Вы покинули сеть" });
         });
 

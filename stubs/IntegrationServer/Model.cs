@@ -1,4 +1,7 @@
-// Stand-in for the integration server (the real one can't be reached here): data file records and in-memory state.
+// Stand-in for the integration server (the real one can't be reached here): data file records and in-memory state,
+// kept in a state file when one is named.
+using System.Text.Json;
+
 namespace IntegrationServer;
 
 // data.json, read with System.Text.Json web defaults (camelCase). Organizations are returned as they are.
@@ -28,6 +31,10 @@ class User(string phone, string password)
 
 record Membership(string NetworkUuid, string EmployeeUuid, int BiometricId, string EmployeeName);
 
+// The state file (--state): users and the tokens handed out to them (token -> phone), current users' only.
+record SavedState(List<SavedUser> Users, Dictionary<string, string> Access, Dictionary<string, string> Refresh, int LastBiometricId);
+record SavedUser(string Phone, string Password, List<Membership> Networks);
+
 // All mutable state; every access happens under lock (state).
 class State(DataFile data)
 {
@@ -41,4 +48,28 @@ class State(DataFile data)
     public int LastBiometricId { get; set; }
 
     public bool IsCurrent(User u) => Users.TryGetValue(u.Phone, out var cur) && ReferenceEquals(cur, u);
+
+    public void Load(string path)
+    {
+        var saved = JsonSerializer.Deserialize<SavedState>(File.ReadAllText(path), JsonSerializerOptions.Web)
+                    ?? throw new InvalidDataException($"{path} is empty.");
+        foreach (var u in saved.Users)
+        {
+            Users[u.Phone] = new User(u.Phone, u.Password);
+            Users[u.Phone].Networks.AddRange(u.Networks);
+        }
+        foreach (var (token, phone) in saved.Access) Access[token] = Users[phone];
+        foreach (var (token, phone) in saved.Refresh) Refresh[token] = Users[phone];
+        LastBiometricId = saved.LastBiometricId;
+    }
+
+    public void Save(string path)
+    {
+        Dictionary<string, string> Tokens(Dictionary<string, User> tokens) =>
+            tokens.Where(t => IsCurrent(t.Value)).ToDictionary(t => t.Key, t => t.Value.Phone);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
+        File.WriteAllText(path, JsonSerializer.Serialize(new SavedState(
+            Users.Values.Select(u => new SavedUser(u.Phone, u.Password, u.Networks)).ToList(),
+            Tokens(Access), Tokens(Refresh), LastBiometricId), JsonSerializerOptions.Web));
+    }
 }
