@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Biometric.Mobile.Core.Abstractions;
 using Biometric.Mobile.Core.Abstractions.Services;
@@ -33,7 +34,7 @@ internal class AccesTokenProvider : IAccesTokenProvider
 		
 		var dateString = await _preferencesStorage.GetAsync(PreferenceKeys.AccessTokenUpdateDate);
 		DateTimeOffset? dateTime = null;
-		if(string.IsNullOrEmpty(dateString)==false && DateTimeOffset.TryParse(dateString, out DateTimeOffset parsed))
+		if(string.IsNullOrEmpty(dateString)==false && DateTimeOffset.TryParse(dateString, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTimeOffset parsed))
 		{
 			dateTime = parsed;
 		}
@@ -97,10 +98,9 @@ internal class AccesTokenProvider : IAccesTokenProvider
 		await _preferencesStorage.SetAsync("AccessToken", token.Access ?? string.Empty);
 
 		await _preferencesStorage.SetAsync("RefreshToken", token.Refresh ?? string.Empty);
-		// Written with local time in the current culture's format and read back with
-		// DateTimeOffset.TryParse, so a culture change between save and read can make the date
-		// unparsable and null.
-		await _preferencesStorage.SetAsync(PreferenceKeys.AccessTokenUpdateDate, DateTime.Now.ToString());
+		// Written with local time in the invariant round-trip format, so a culture change between
+		// save and read leaves the date as it was.
+		await _preferencesStorage.SetAsync(PreferenceKeys.AccessTokenUpdateDate, DateTime.Now.ToString("O", CultureInfo.InvariantCulture));
 	}
 
 

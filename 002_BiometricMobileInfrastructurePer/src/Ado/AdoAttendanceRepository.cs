@@ -1,3 +1,4 @@
+using System.Globalization;
 using Biometric.Mobile.Core.Abstractions.Repository;
 using Biometric.Mobile.Core.Models;
 using Microsoft.Data.Sqlite;
@@ -213,12 +214,12 @@ internal class AdoAttendanceRepository : IAttendanceRepository {
 		command.Parameters.AddWithValue("@employeeId", attendance.EmployeeId.ToString());
 		command.Parameters.AddWithValue("@roleId", attendance.RoleId.ToString());
 		command.Parameters.AddWithValue("@terminalGroupId", attendance.TerminalGroupId.ToString());
-		// OpenedAt is written with the current culture's ToString(). The reader parses it back
-		// with DateTimeOffset.Parse, so the two must use the same culture.
-		command.Parameters.AddWithValue("@openedAt", attendance.OpenedAt.ToString());
+		// Times are written in the round-trip format with the invariant culture, so they keep their
+		// ticks and read back the same whatever the device culture.
+		command.Parameters.AddWithValue("@openedAt", attendance.OpenedAt.ToString("O", CultureInfo.InvariantCulture));
 		// A null ClosedAt is stored as an empty string, not as SQL NULL. When read back, TryParse
 		// fails on it and it becomes null again.
-		command.Parameters.AddWithValue("@closedAt", attendance.ClosedAt?.ToString() ?? string.Empty);
+		command.Parameters.AddWithValue("@closedAt", attendance.ClosedAt?.ToString("O", CultureInfo.InvariantCulture) ?? string.Empty);
 		command.Parameters.AddWithValue("@isSentToTerminal", attendance.IsSentToTerminal);
 
 	}
@@ -252,8 +253,8 @@ internal class AdoAttendanceRepository : IAttendanceRepository {
 				Guid terminalGroupId = Guid.Parse(reader.GetString(oTerminalGroupId));
 				// ClosedAt is optional, so TryParse is used: empty or unparseable text gives null.
 				// OpenedAt is required and uses Parse, so bad text there throws.
-				DateTimeOffset? closedAt = DateTimeOffset.TryParse(reader.GetString(oClosedAt),out var closedAtResult) ? closedAtResult : null;
-				DateTimeOffset openedAt = DateTimeOffset.Parse(reader.GetString(oOpenedAt));
+				DateTimeOffset? closedAt = DateTimeOffset.TryParse(reader.GetString(oClosedAt), CultureInfo.InvariantCulture, DateTimeStyles.None, out var closedAtResult) ? closedAtResult : null;
+				DateTimeOffset openedAt = DateTimeOffset.Parse(reader.GetString(oOpenedAt), CultureInfo.InvariantCulture);
 				bool isSentToTerminal = reader.GetBoolean(oIsSentToTerminal);
 
 				Attendance attendance = new AttendanceEntity(

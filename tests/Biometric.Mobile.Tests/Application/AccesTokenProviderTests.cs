@@ -1,3 +1,4 @@
+using System.Globalization;
 using Biometric.Mobile.ApplicationLayer;
 using Biometric.Mobile.Core.Abstractions;
 using Biometric.Mobile.Core.Abstractions.Services;
@@ -23,7 +24,9 @@ public class AccesTokenProviderTests
     [Fact]
     public async Task Saved_token_comes_back_with_its_date()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
         await _provider.SaveAccessToken(new AccessToken { Access = "a", Refresh = "r" });
+        CultureInfo.CurrentCulture = new CultureInfo("en-US"); // the device culture changed meanwhile
 
         var (token, updatedAt) = (await _provider.GetAccessToken())!.Value;
         Assert.Equal(("a", "r"), (token.Access, token.Refresh));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Biometric.Mobile.Core.Abstractions.Repository;
 using Biometric.Mobile.Core.Models;
 using Microsoft.Data.Sqlite;
@@ -48,19 +49,20 @@ public class AdoPersistenceTests : DatabaseTest
     public async Task Attendances_upsert_and_filter_unsent_and_last()
     {
         var repository = Get<IAttendanceRepository>();
+        CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
         var group = Guid.NewGuid();
         var older = Attendance.Create(group, Guid.NewGuid(), Guid.NewGuid()).Value;
         older.Close();
         older.ChangeSendingStatus(true);
         await repository.SaveAsync(older);
-        await Task.Delay(1100); // OpenedAt is stored to the second
         var open = Attendance.Create(group, Guid.NewGuid(), Guid.NewGuid()).Value;
         await repository.SaveAsync(open);
         await repository.SaveAsync(Attendance.Create(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()).Value);
+        CultureInfo.CurrentCulture = new CultureInfo("en-US"); // the device culture changed meanwhile
 
         Assert.Equal(open.Id, Assert.Single(await repository.GetAllUnporcessedAttendancesAsync(group)).Id);
         var last = (await repository.GetLastAttendanceAsync(group))!;
-        Assert.Equal(open.Id, last.Id);
+        Assert.Equal((open.Id, open.OpenedAt), (last.Id, last.OpenedAt));
         Assert.Null(last.ClosedAt);
 
         last.Close();

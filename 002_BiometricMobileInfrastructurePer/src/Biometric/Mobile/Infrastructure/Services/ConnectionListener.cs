@@ -34,7 +34,8 @@ internal class ConnectionListener : IConnectionListener, IBackgroundService, IAs
         {
             try
             {
-                if (_suspended || _client is null)
+                var client = _client;                           // Suspend may null the field meanwhile
+                if (_suspended || client is null)
                 {
                     await Task.Delay(200);                      // idle spin while inactive
                     continue;
@@ -43,7 +44,7 @@ internal class ConnectionListener : IConnectionListener, IBackgroundService, IAs
                 // Client is assumed to have been bound by Resume
                 using var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
                 cts.CancelAfter(HeartbeatTimeout);              // per‑heartbeat timeout
-                var udpReceiveResult = await _client.ReceiveAsync(cts.Token);
+                var udpReceiveResult = await client.ReceiveAsync(cts.Token);
 
                 var messageJson = Encoding.UTF8.GetString(udpReceiveResult.Buffer);
                 var info = JsonSerializer.Deserialize<ConnectionInfo>(messageJson,
@@ -67,12 +68,12 @@ internal class ConnectionListener : IConnectionListener, IBackgroundService, IAs
             {
                 // e.g., wait until network interface comes up
                 _logger.LogWarning(ex, "Error occured while listening udp");
-                await Task.Delay(TimeSpan.FromSeconds(5), token);
+                await Task.Delay(TimeSpan.FromSeconds(5), token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
             catch (Exception ex)
             {
                 _logger.LogWarning(ex, "Error occured while listening udp");
-                await Task.Delay(TimeSpan.FromSeconds(5), token);
+                await Task.Delay(TimeSpan.FromSeconds(5), token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
             }
         }
 
@@ -107,15 +108,16 @@ internal class ConnectionListener : IConnectionListener, IBackgroundService, IAs
     {
         if (_suspended || _client is not null) return;
 
+        UdpClient? client = null;
         try
         {
-            var client = new UdpClient(AddressFamily.InterNetwork)
+            client = new UdpClient(AddressFamily.InterNetwork)
             {
                 EnableBroadcast = true
             };
 
             client.Client.SetSocketOption(
-                SocketOptionLevel.Socket,
+                SocketOptionLevel.IP,
                 SocketOptionName.IpTimeToLive,  // TTL
                 optionValue: true);                   // 1 = LAN only
 
@@ -128,6 +130,7 @@ internal class ConnectionListener : IConnectionListener, IBackgroundService, IAs
         }
         catch (Exception ex)
         {
+            client?.Dispose();
             _logger.LogWarning(ex, "Failed to open UDP socket; will retry later");
         }
     }
