@@ -44,12 +44,13 @@ internal class InMemoryDomainEventDispatcher : IDomainEventDispatcher
             // Lookup uses the concrete type, so handlers subscribed to a base type or interface
             // are not called.
             _subs.TryGetValue(e.GetType(), out snapshot);
+            snapshot = snapshot?.ToList(); // копия — без блокировок во время вызова
         }
 
         if (snapshot is null) return;
 
         // A handler that disposes its subscription during dispatch does not change this loop.
-        foreach (var s in snapshot.ToArray()) // копия — без блокировок во время вызова
+        foreach (var s in snapshot)
         {
             // Main-thread handlers are queued and run after Publish returns; the others run inline
             // on the caller's thread.

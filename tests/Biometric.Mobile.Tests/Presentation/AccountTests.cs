@@ -88,7 +88,7 @@ public class AccountTests : IDisposable
         await LogInAsync();
         await _session.Get<IDbCleanner>().CleanAllTables();
 
-        await _session.RunAsync("refresh");
+        Assert.DoesNotContain("(refreshing...)", await _session.RunAsync("refresh"));
 
         Assert.Equal(2, (await _session.Get<IWorkPointRepository>().GetAllWorkPoints()).Count());
     }

@@ -53,6 +53,7 @@ public class ShiftTests : IDisposable
         Assert.Contains("Официант", screen);
         Assert.Contains("Connected", screen);
         Assert.Contains("Available", screen);
+        Assert.DoesNotContain("Не выбрана точка для работы", screen);
     }
 
     [Fact]

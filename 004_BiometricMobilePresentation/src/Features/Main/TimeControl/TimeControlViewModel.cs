@@ -191,8 +191,11 @@ public partial class TimeControlViewModel : ObservableObject
         {
             IsErrorOccured = true;
             ErrorMessage = loadAttendanceInfoResult.Error;
+            IsRefreshing = false;
             return;
         }
+
+        IsErrorOccured = false;
 
         // The work point, role and employee are each overwritten only when present. A missing one
         // keeps its previous text.

@@ -26,18 +26,18 @@ public sealed class WifiCallback : ConnectivityManager.NetworkCallback
         if (_cm.GetNetworkCapabilities(network)
                ?.HasTransport(TransportType.Wifi) == true)
         {
-            // The event is set before LastState changes, so a waiter that wakes straight away may
-            // still read the previous value.
-            _eventAwaiter.Set();
+            // LastState changes before the event is set, so a waiter that wakes straight away
+            // reads the new value.
             LastState = true;
+            _eventAwaiter.Set();
         }
     }
 
     public override void OnLost(Network network)
     {
         // Lost is not filtered by transport, so any lost network marks the state as disconnected.
-        _eventAwaiter.Set();
         LastState = false;
+        _eventAwaiter.Set();
     }
 
     public override void OnCapabilitiesChanged(
@@ -45,8 +45,8 @@ public sealed class WifiCallback : ConnectivityManager.NetworkCallback
     {
         if (caps.HasTransport(TransportType.Wifi))
         {
-            _eventAwaiter.Set();
             LastState = true;
+            _eventAwaiter.Set();
         }
     }
 }
@@ -114,9 +114,8 @@ public class AndroidWifiStateListener : IWifiStateListener, IBackgroundService
         {
             try
             {
-                // WaitAsync is not given the token, so cancellation is only seen after the next
-                // network event.
-                await callback.EventAwaiter.WaitAsync();
+                // Cancellation wakes the wait without throwing, and the loop then ends.
+                await callback.EventAwaiter.WaitAsync(token).ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
 
                 wifiStateInfo.IsConnected = callback.LastState;
                 wifiStateInfo.Ssid = TryGetSsid();
@@ -137,15 +136,19 @@ public class AndroidWifiStateListener : IWifiStateListener, IBackgroundService
             }
             catch (Exception)
             {
-                // On any failure, subscribers are told the device is disconnected. _lastState is
-                // not updated here.
+                // On any failure, subscribers are told the device is disconnected, and _lastState
+                // says so too, so the next real state is reported.
                 wifiStateInfo.IsConnected = false;
                 wifiStateInfo.Ssid = null;
                 wifiStateInfo.Bssid = null;
+                _lastState!.IsConnected = false;
+                _lastState.Ssid = null;
 
                 Invoke(wifiStateInfo);
             }
         }
+
+        _cm.UnregisterNetworkCallback(callback);
     }
 
     public void Resume()
@@ -155,11 +158,14 @@ public class AndroidWifiStateListener : IWifiStateListener, IBackgroundService
     { }
 
     /// <summary>
-    /// Handlers run on the main thread so they can touch bound UI properties. The same info
-    /// instance is passed each time.
+    /// Handlers run on the main thread so they can touch bound UI properties. Each gets a copy of
+    /// the state that triggered it, since the loop goes on changing info.
     /// </summary>
     private void Invoke(WifiStateInfo info)
-        => MainThread.BeginInvokeOnMainThread(() => ConnectionInfoRecieved?.Invoke(info));
+    {
+        var state = info with { };
+        MainThread.BeginInvokeOnMainThread(() => ConnectionInfoRecieved?.Invoke(state));
+    }
 
     private string? TryGetSsid()
     {
