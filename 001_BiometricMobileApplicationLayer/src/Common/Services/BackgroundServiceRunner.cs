@@ -89,15 +89,14 @@ public class BackgroundServiceRunner : IBackgroundServiceRunner, IAsyncDisposabl
 		}
 	}
 
-	public ValueTask DisposeAsync()
+	public async ValueTask DisposeAsync()
 	{
 		foreach (var backgroundService in _backgroundServices)
 		{
 			try
 			{
-				// The returned ValueTask is not awaited, so asynchronous dispose errors are not
-				// caught or logged here.
-				backgroundService.DisposeAsync();
+				// Awaited, so a dispose that fails asynchronously is caught and logged here too.
+				await backgroundService.DisposeAsync();
 				_logger.LogInformation("Background service {name} disposed", backgroundService.GetType().Name);
 			}
 			catch (Exception e)
@@ -105,7 +104,5 @@ public class BackgroundServiceRunner : IBackgroundServiceRunner, IAsyncDisposabl
 				_logger.LogError(e, "Failed to dispose background service {name}", backgroundService.GetType().Name);
 			}
 		}
-
-		return ValueTask.CompletedTask;
 	}
 }

@@ -49,11 +49,11 @@ namespace Biometric.Mobile.ApplicationLayer.Features.Main.AttendanceUpload
 
         public async Task ExecuteAsync(CancellationToken token)
         {
-            // The loop sits inside the try, so an exception in any pass ends ExecuteAsync, and
-            // later signals are not handled.
-            try
+            // Each pass has its own try, so an exception in one pass is logged and the loop
+            // waits for the next signal.
+            while (!token.IsCancellationRequested)
             {
-                while (!token.IsCancellationRequested)
+                try
                 {
                     await _eventAwaiter.WaitAsync(token);
 
@@ -125,10 +125,10 @@ namespace Biometric.Mobile.ApplicationLayer.Features.Main.AttendanceUpload
                         await repository.SaveAsync(attendance);
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError(ex, "Attendance upload backgound service fail");
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Attendance upload backgound service fail");
+                }
             }
         }
 
