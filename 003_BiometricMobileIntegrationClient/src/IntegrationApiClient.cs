@@ -282,7 +282,7 @@ public class IntegrationApiClient : IIntegrationApiClient
                 jsonTypeInfo: (JsonTypeInfo<PaginationResult<T>>)GetPaginationTypeInfo<T>());
 
             if (objectsResult.IsFailure)
-                break;
+                return Result.Failure<List<T>>(objectsResult.Error);
 
             parsedResponse = objectsResult.Value;
             objectList.AddRange(objectsResult.Value.Results);

@@ -11,7 +11,7 @@ using Xunit;
 namespace Biometric.Mobile.Tests.IntegrationClient;
 
 /// <summary>
-/// Drives the token manager through IntegrationApiClient against a loopback server.
+/// Drives IntegrationApiClient and its token manager against a loopback server.
 /// </summary>
 public class TokenManagerTests
 {
@@ -89,6 +89,18 @@ public class TokenManagerTests
 
         Assert.True((await client.GetRolesAsync()).IsSuccess);
         Assert.Equal(["/api/0/mobile_client/my_roles/", "/api/0/mobile_client/token/refresh/", "/api/0/mobile_client/my_roles/"], server.Requests);
+    }
+
+    [Fact]
+    public async Task A_failed_organization_page_fails_the_work_points()
+    {
+        using var server = new FakeHttpServer(r => r.Url!.AbsolutePath == "/api/0/mobile_client/available_networks/"
+            ? (200, $$"""[{"networkUuid":"{{Guid.NewGuid()}}","networkName":"Cafe","employeeUuid":"{{Guid.NewGuid()}}"}]""")
+            : (500, """{"message":"Server error"}"""));
+        var client = Client(server);
+        StoreToken("young", DateTime.Now);
+
+        Assert.Equal("Server error", (await client.GetWorkPointsAsync()).Error);
     }
 
     [Fact]
