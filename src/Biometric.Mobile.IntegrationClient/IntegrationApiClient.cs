@@ -130,9 +130,9 @@ public class IntegrationApiClient : IIntegrationApiClient
         var networkIdResult = await _accesTokenProvider.GetCurrentNetworkId();
 
         return await _handler.Handle<List<GetRolesResponse>, IEnumerable<Role>>(request,
-            r => r.Select(r => Role.Create(Guid.Parse(r.Uuid), r.Name, r.IsMain, Guid.Parse(r.NetworkUuid)))
-                .Where(by => by.IsSuccess)
-                .Select(@do => @do.Value),
+            r => r.Select(role => Role.Create(Guid.Parse(role.Uuid), role.Name, role.IsMain, Guid.Parse(role.NetworkUuid)))
+                .Where(roleResult => roleResult.IsSuccess)
+                .Select(roleResult => roleResult.Value),
             null,
             null,
             true,
