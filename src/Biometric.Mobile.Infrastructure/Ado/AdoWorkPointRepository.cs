@@ -81,7 +81,7 @@ internal class AdoWorkPointRepository : IWorkPointRepository
                 """, connection);
         // A null SSID is sent as an empty string, so it matches rows saved with no SSID, since
         // saves also store null as empty text.
-        command.Parameters.AddWithValue("@ssid", (object?)ssid ?? string.Empty);
+        command.Parameters.AddWithValue("@ssid", ssid ?? string.Empty);
 
         _logger.LogTrace("Trying to execute command {command}", command.CommandText);
         using var reader = command.ExecuteReader();
@@ -227,12 +227,12 @@ internal class AdoWorkPointRepository : IWorkPointRepository
     /// </summary>
     private static void AddTextParameters(SqliteCommand command, WorkPoint workPoint)
     {
-        command.Parameters.AddWithValue("@allowedWifiSsid", (object?)workPoint.AllowedWifiSsid ?? string.Empty);
-        command.Parameters.AddWithValue("@allowedWifiBssid", (object?)workPoint.AllowedWifiBssid ?? string.Empty);
-        command.Parameters.AddWithValue("@employeeName", (object?)workPoint.EmployeeName ?? string.Empty);
-        command.Parameters.AddWithValue("@networkName", (object?)workPoint.NetworkName ?? string.Empty);
-        command.Parameters.AddWithValue("@organizationName", (object?)workPoint.OrganizationName ?? string.Empty);
-        command.Parameters.AddWithValue("@terminalGroupName", (object?)workPoint.TerminalGroupName ?? string.Empty);
+        command.Parameters.AddWithValue("@allowedWifiSsid", workPoint.AllowedWifiSsid ?? string.Empty);
+        command.Parameters.AddWithValue("@allowedWifiBssid", workPoint.AllowedWifiBssid ?? string.Empty);
+        command.Parameters.AddWithValue("@employeeName", workPoint.EmployeeName ?? string.Empty);
+        command.Parameters.AddWithValue("@networkName", workPoint.NetworkName ?? string.Empty);
+        command.Parameters.AddWithValue("@organizationName", workPoint.OrganizationName ?? string.Empty);
+        command.Parameters.AddWithValue("@terminalGroupName", workPoint.TerminalGroupName ?? string.Empty);
     }
 
     /// <summary>

@@ -32,15 +32,13 @@ public static class GlobalExceptionLogger
 
     public static void Log(string name, Exception ex, string? ctx = null)
     {
-        var sb = $"[{DateTime.UtcNow:O}] {ctx}\n{ex}\n";
-        SafeAppend(FilePath(name), sb);
+        SafeAppend(FilePath(name), $"[{DateTime.UtcNow:O}] {ctx}\n{ex}\n");
     }
 
     // Для first-chance
     public static void LogFirstChance(Exception ex)
     {
-        var sb = $"[{DateTime.UtcNow:O}] {ex}\n";
-        SafeAppend(FilePath("first_chance"), sb);
+        SafeAppend(FilePath("first_chance"), $"[{DateTime.UtcNow:O}] {ex}\n");
     }
 
     /// <summary>

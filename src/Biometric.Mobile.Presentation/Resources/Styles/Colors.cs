@@ -1,6 +1,6 @@
 namespace Biometric.Mobile.Presentation.Resources.Styles
 {
-    public partial class Colors : global::Microsoft.Maui.Controls.ResourceDictionary
+    public partial class Colors : ResourceDictionary
     {
         /// <summary>
         /// Code-behind for Colors.xaml; the XAML supplies the keyed colours and brushes.
