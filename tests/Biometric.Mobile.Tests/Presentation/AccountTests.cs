@@ -10,7 +10,8 @@ using Xunit;
 namespace Biometric.Mobile.Tests.Presentation;
 
 /// <summary>
-/// The account jobs, from the phone stand-in against the integration server stand-in.
+/// Sign-in, sign-up, refresh and the profile, from the phone stand-in against the integration
+/// server stand-in.
 /// </summary>
 public class AccountTests : IDisposable
 {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Biometric.Mobile.Tests.Presentation;
 
 /// <summary>
-/// The shift jobs from the phone stand-in, signed in, with the terminal stand-in.
+/// Shifts, work points and logs from the phone stand-in, signed in, with the terminal stand-in.
 /// </summary>
 public class ShiftTests : IDisposable
 {
